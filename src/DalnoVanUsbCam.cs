@@ -1,0 +1,320 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+
+using _DalnoVanRetVal = System.Char;
+using _DalnoVanBoolean = System.Char;
+using _DalnoVanUint = System.UInt32;
+using _DalnoVanUint16 = System.UInt16;
+using _DalnoVanUint32 = System.UInt32;
+using _DalnoVanUint64 = System.UInt64;
+using _DalnoVanFloat = System.Double;
+using _DalnoVanFloatPtr = System.IntPtr;
+using _DalnoVanPtrdiff = System.Int32;
+using _DalnoVanPointer = System.IntPtr;
+using _DalnoVanStaticCallbackType = System.Int32;
+
+namespace FendaFen
+{
+	/// <summary>
+	/// Error codes thrown as FendaFen.Exception::ErrorCode. Can be thrown by any method call.
+	/// </summary>
+	public enum ErrorNumber
+	{
+		/// <summary>
+		/// The unchecked cast is needed because 0x80040002 is larger than int.MaxValue. The member
+		/// keeps the same 32-bit pattern as a negative int.
+		/// </summary>
+		E_TRIGGER_STALL = unchecked((int)0x80040002),
+
+		E_TRIGGER_TIMEOUT = unchecked((int)0x80040001),
+
+		/// <summary>
+		/// There was an unspecified error. Please read the NET exception message.
+		/// </summary>
+		E_GENERIC = unchecked((int)0x80004005)
+	}
+
+	#region attribute helpers
+	/// <summary>
+	/// private class for callback delegate definitions and implementations
+	/// </summary>
+	internal class DalnoVanUsbCamDelegates
+	{
+		/// <summary>
+		/// Static Callback member
+		/// </summary>
+		public static DalnoVanUsbCam.DeviceChangeEventHandler mp_DeviceChange;
+	}
+	#endregion attribute helpers
+
+	/// <summary>
+	/// Defines the kind of device change.
+	/// </summary>
+	public enum DeviceChangeType
+	{
+		/// <summary>
+		/// These numbers must match what the native callback writes, because RaiseEvent casts that
+		/// int directly to this enum.
+		/// </summary>
+		BUSY         = 3,
+		REMOVECOMPLETE = 2,
+		ARRIVAL      = 1,
+	} /* enum DeviceChangeType */;
+
+	/// <summary>
+	/// Properties of a given USB video acquisition device.
+	/// </summary>
+	public struct PropAttribs
+	{
+		public object Default;
+		public object Min;
+		public object Max;
+		public object Step;
+	} /* struct PropAttribs */;
+
+	/// <summary>
+	/// The %DalnoVanUsbCam class provides static methods describing all
+	/// video acquisition devices connected to the system
+	/// </summary>
+	public sealed class DalnoVanUsbCam : _obsolete_DalnoVanUsbCam
+	{
+		/// <summary>Event args for the DeviceChange static event</summary>
+		public class DeviceChangeEventArgs : System.EventArgs
+		{
+			private DeviceChangeType m_type;
+
+			public DeviceChangeEventArgs(DeviceChangeType type)
+			{
+				m_type = type;
+			}
+			public DeviceChangeType DeviceChangeType
+			{
+				get
+				{
+					return m_type;
+				}
+			}
+		} /* class DeviceChangeEventArgs */;
+
+		/// <summary>
+		/// Static Delegate Callback declarator.
+		/// </summary>
+		public delegate void DeviceChangeEventHandler(object sender, DeviceChangeEventArgs e);
+
+		/// <summary>
+		/// This type only exposes static members, so it is never instantiated.
+		/// </summary>
+		private DalnoVanUsbCam()
+		{
+		}
+
+		/// <summary>
+		/// Start logging.
+		/// </summary>
+		public static void EnableLogging()
+		{
+			unsafe
+			{
+				// The driver returns 1 on success, and any other value counts as failure.
+				if (1 != NativeMethods.DalnoVanUsbCamEnableLogging())
+				{
+					int varErrNo = (int) ErrorNumber.E_GENERIC;
+					// The stall check runs after the timeout check, so if both flags are set,
+					// E_TRIGGER_STALL wins. If neither is set, the code stays E_GENERIC.
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_TIMEOUT;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_STALL;
+					// The native last-error message is read as an ANSI string before the exception
+					// is built.
+					throw (new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), varErrNo));
+				} /* endif */
+			} /* end unsafe */
+		} /* EnableLogging */
+
+		/// <summary>
+		/// Start logging.
+		/// </summary>
+		/// <param name="logFileName">Name of file to which to write all logging data.</param>
+		public static void EnableLoggingEx(string logFileName)
+		{
+			unsafe
+			{
+				_DalnoVanRetVal fcp_retval;
+				sbyte* fcp_logFileName;
+				// This copies the name into unmanaged ANSI memory. The finally block frees it on
+				// both the success path and the throw path.
+				fcp_logFileName = (sbyte*) Marshal.StringToHGlobalAnsi(logFileName).ToPointer();
+				try
+				{
+					fcp_retval = NativeMethods.DalnoVanUsbCamEnableLoggingEx(fcp_logFileName);
+					if (1 != fcp_retval)
+					{
+						throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
+					} /* endif */
+				}
+				finally
+				{
+					Marshal.FreeHGlobal(new IntPtr(fcp_logFileName));
+				}
+			} /* end unsafe */
+		} /* EnableLoggingEx */
+
+		/// <summary>
+		/// Update the device key list.
+		/// </summary>
+		public static void UpdateDeviceKeyList()
+		{
+			unsafe
+			{
+				if (1 != NativeMethods.DalnoVanUsbCamUpdateDeviceKeyList())
+				{
+					int varErrNo = (int) ErrorNumber.E_GENERIC;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_TIMEOUT;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_STALL;
+					throw (new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), varErrNo));
+				} /* endif */
+			} /* end unsafe */
+		} /* UpdateDeviceKeyList */
+
+		/// <summary>
+		/// Restart the timer.
+		/// </summary>
+		public static void RestartTimer()
+		{
+			unsafe
+			{
+				if (1 != NativeMethods.DalnoVanUsbCamRestartTimer())
+				{
+					int varErrNo = (int) ErrorNumber.E_GENERIC;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_TIMEOUT;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_STALL;
+					throw (new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), varErrNo));
+				} /* endif */
+			} /* end unsafe */
+		} /* RestartTimer */
+
+		/// <summary>
+		/// Create a new image.
+		/// </summary>
+		/// <returns>An uninitialized image</returns>
+		public static Image NewImage(ImageFormat format)
+		{
+			return new Image(format);
+		} /* NewImage */
+
+		/// <summary>
+		/// Set a new image.
+		/// </summary>
+		/// <returns>An initialized image</returns>
+		public static Image SetImage(ImageFormat format, IntPtr buffer, int pitch)
+		{
+			return new Image(format, buffer, pitch);
+		} /* SetImage */
+
+		/// <summary>
+		/// Activates one single device
+		/// </summary>
+		/// <param name='vendorId'>USB vendor id encoded as integer having values [0 .. 65535]</param>
+		/// <param name='productId'>USB product id encoded as integer having values [0 .. 65535]</param>
+		/// <param name='serial'>serial number encoded as integer having values [0 .. 2147483647]</param>
+		public static void ActivateDevice(int vendorId, int productId, int serial)
+		{
+			unsafe
+			{
+				// A serial above int.MaxValue arrives as a negative int, and unchecked restores
+				// its bits. For example, -1 becomes 4294967295. The vendor and product ids are
+				// narrowed to 16 bits.
+				if (1 != NativeMethods.DalnoVanUsbCamActivateDevice((ushort)vendorId, (ushort)productId, unchecked((uint)serial)))
+				{
+					int varErrNo = (int) ErrorNumber.E_GENERIC;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_TIMEOUT;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_STALL;
+					throw (new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), varErrNo));
+				} /* endif */
+			} /* end unsafe */
+		} /* ActivateDevice */
+
+		/// <summary>
+		/// Activates all devices.
+		/// </summary>
+		public static void ActivateAllDevices()
+		{
+			unsafe
+			{
+				if (1 != NativeMethods.DalnoVanUsbCamActivateAllDevices())
+				{
+					int varErrNo = (int) ErrorNumber.E_GENERIC;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_TIMEOUT;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_STALL;
+					throw (new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), varErrNo));
+				} /* endif */
+			} /* end unsafe */
+		} /* ActivateAllDevices */
+
+		/// <summary>
+		/// Deactivates one single device
+		/// </summary>
+		/// <param name='vendorId'>USB vendor id encoded as integer having values [0 .. 65535]</param>
+		/// <param name='productId'>USB product id encoded as integer having values [0 .. 65535]</param>
+		/// <param name='serial'>serial number encoded as integer having values [0 .. 2147483647]</param>
+		public static void DeactivateDevice(int vendorId, int productId, int serial)
+		{
+			unsafe
+			{
+				if (1 != NativeMethods.DalnoVanUsbCamDeactivateDevice((ushort)vendorId, (ushort)productId, unchecked((uint)serial)))
+				{
+					int varErrNo = (int) ErrorNumber.E_GENERIC;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_TIMEOUT;
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
+						varErrNo = (int) ErrorNumber.E_TRIGGER_STALL;
+					throw (new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), varErrNo));
+				} /* endif */
+			} /* end unsafe */
+		} /* DeactivateDevice */
+
+		/// <summary>Event handling function for the static event DeviceChange</summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		static void raise_DeviceChange(object sender, DeviceChangeEventArgs e)
+		{
+			// With no subscribers the delegate is null, so the event is skipped.
+			if (DalnoVanUsbCamDelegates.mp_DeviceChange != null)
+			{
+				DalnoVanUsbCamDelegates.mp_DeviceChange(sender, e);
+			} /* endif validness */
+		} /* raise_DeviceChange */
+
+		/// <summary>
+		/// The native side calls this. Every exception, including one thrown by a subscriber, is
+		/// caught and dropped here so none propagates back into that native call. Only callback
+		/// type 1 with a non-null parameter block is handled, and any other type is ignored.
+		/// </summary>
+		internal static unsafe void RaiseEvent(_DalnoVanStaticCallbackType f_type, void* fcp_callback_params)
+		{
+			try
+			{
+				if (f_type == 1 && fcp_callback_params != null)
+				{
+					// The first int of the parameter block is cast straight to DeviceChangeType.
+					// The cast does not check the value, so an unlisted number reaches handlers
+					// unchanged. The event is static, so the sender is the type object rather than
+					// an instance.
+					raise_DeviceChange(typeof(DalnoVanUsbCam), new DeviceChangeEventArgs((DeviceChangeType) (*((int*) fcp_callback_params))));
+				} /* end if */
+			}
+			catch (System.Exception)
+			{
+			} /* end of exception handling of transparent wrapper */
+		} /* RaiseEvent */
+	} /* class DalnoVanUsbCam */
+} /* namespace FendaFen */

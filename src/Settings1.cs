@@ -1,0 +1,3 @@
+namespace FendaFen
+{
+}//namespace FendaFen
