@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using _DalnoVanRetVal = System.Char;
@@ -45,6 +47,34 @@ namespace FendaFen
 		/// Static Callback member
 		/// </summary>
 		public static DalnoVanUsbCam.DeviceChangeEventHandler mp_DeviceChange;
+
+		/// <summary>
+		/// Native static callback: callback type and parameter block.
+		/// </summary>
+		internal unsafe delegate void StaticCallback(int f_type, void* fcp_callback_params);
+
+		/// <summary>
+		/// Native device callback: callback type, the device's NoGcDeviceHandle and parameter block.
+		/// </summary>
+		internal unsafe delegate void DeviceCallback(int f_type, void* fcp_user_data, void* fcp_callback_params);
+
+		/// <summary>
+		/// The registered delegates, kept alive here while the native library holds them.
+		/// </summary>
+		internal static StaticCallback mp_static_callback;
+		internal static unsafe readonly DeviceCallback mp_device_callback = RaiseDeviceEvent;
+
+		/// <summary>
+		/// Finds the Device from its weak GCHandle; a Device already collected gets no event.
+		/// </summary>
+		private static unsafe void RaiseDeviceEvent(int f_type, void* fcp_user_data, void* fcp_callback_params)
+		{
+			Device device = GCHandle.FromIntPtr(((NoGcDeviceHandle*)fcp_user_data)->m_handle).Target as Device;
+			if (device != null)
+			{
+				device.RaiseEvent((_DalnoVanDeviceCallbackType)f_type, fcp_callback_params);
+			} /* endif */
+		}
 	}
 	#endregion attribute helpers
 
@@ -101,6 +131,36 @@ namespace FendaFen
 		/// Static Delegate Callback declarator.
 		/// </summary>
 		public delegate void DeviceChangeEventHandler(object sender, DeviceChangeEventArgs e);
+
+		/// <summary>
+		/// Raised on the thread that calls UpdateDeviceKeyList, for each device that has come into
+		/// or left the device key list.
+		/// </summary>
+		public static event DeviceChangeEventHandler DeviceChange
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			add
+			{
+				unsafe
+				{
+					if (DalnoVanUsbCamDelegates.mp_static_callback == null)
+					{
+						DalnoVanUsbCamDelegates.StaticCallback callback = RaiseEvent;
+						if (1 != NativeMethods.DalnoVanUsbCamRegisterStaticCallback(callback))
+						{
+							throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
+						} /* endif */
+						DalnoVanUsbCamDelegates.mp_static_callback = callback;
+					} /* endif */
+				} /* end unsafe */
+				DalnoVanUsbCamDelegates.mp_DeviceChange = (DeviceChangeEventHandler)Delegate.Combine(DalnoVanUsbCamDelegates.mp_DeviceChange, value);
+			}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove
+			{
+				DalnoVanUsbCamDelegates.mp_DeviceChange = (DeviceChangeEventHandler)Delegate.Remove(DalnoVanUsbCamDelegates.mp_DeviceChange, value);
+			}
+		} /* DeviceChange */
 
 		/// <summary>
 		/// This type only exposes static members, so it is never instantiated.
@@ -179,6 +239,53 @@ namespace FendaFen
 				} /* endif */
 			} /* end unsafe */
 		} /* UpdateDeviceKeyList */
+
+		/// <summary>
+		/// The keys of the connected and active devices, as the last UpdateDeviceKeyList found them.
+		/// </summary>
+		public static List<DeviceKey> DeviceKeyList
+		{
+			get
+			{
+				unsafe
+				{
+					UInt32 size;
+					if (1 != NativeMethods.DalnoVanUsbCamGetDeviceKeyListSize(&size))
+					{
+						throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
+					} /* endif */
+					List<DeviceKey> keys = new List<DeviceKey>();
+					for (UInt32 i = 0; i < size; i++)
+					{
+						UInt16 vendorId, productId;
+						UInt32 serial;
+						if (1 != NativeMethods.DalnoVanUsbCamGetDeviceKeyListEntry(i, &vendorId, &productId, &serial))
+						{
+							throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
+						} /* endif */
+						keys.Add(new DeviceKey(vendorId, productId, unchecked((int)serial)));
+					} /* end for */
+					return keys;
+				} /* end unsafe */
+			}
+		} /* DeviceKeyList */
+
+		/// <summary>
+		/// Open the device of a key from DeviceKeyList.
+		/// </summary>
+		/// <returns>The open device; Close or Dispose closes it.</returns>
+		public static Device OpenDevice(DeviceKey key)
+		{
+			unsafe
+			{
+				DalnoVanUsbCamDeviceInternal* fcp_device;
+				if (1 != NativeMethods.DalnoVanUsbCamOpenDevice((ushort)key.VendorId, (ushort)key.ProductId, unchecked((uint)key.Serial), &fcp_device))
+				{
+					throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
+				} /* endif */
+				return new Device(fcp_device);
+			} /* end unsafe */
+		} /* OpenDevice */
 
 		/// <summary>
 		/// Restart the timer.

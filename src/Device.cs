@@ -85,6 +85,24 @@ namespace FendaFen
 		internal bool m_callbacks_registered;
 		internal bool m_disposed;
 
+		/// <summary>
+		/// Wraps an open native device and registers its callback, which reaches this Device
+		/// through a weak GCHandle so that the finalizer can still run.
+		/// </summary>
+		internal Device(DalnoVanUsbCamDeviceInternal* fcp_device)
+		{
+			m_device = fcp_device;
+			mp_last_callback_exception = System.Threading.Thread.AllocateDataSlot();
+			mp_nogc_device_handle = (NoGcDeviceHandle*)Marshal.AllocHGlobal(sizeof(NoGcDeviceHandle));
+			mp_nogc_device_handle->m_handle = GCHandle.ToIntPtr(GCHandle.Alloc(this, GCHandleType.Weak));
+			m_callbacks_registered = _DalnoVanRetVal.True == FendaFen.Module1.DalnoVanUsbCamRegisterDeviceCallback(fcp_device, DalnoVanUsbCamDelegates.mp_device_callback, mp_nogc_device_handle);
+		}
+
+		~Device()
+		{
+			Dispose(false);
+		}
+
 		public void Start()
 		{
 			// A live instance also needs a non-null m_device. When it is null, the final else
@@ -167,6 +185,35 @@ namespace FendaFen
 		{
 			if (m_disposed || m_device == null) throw new ObjectDisposedException(this.GetType().FullName);
 			Dispose();
+		}
+
+		/// <summary>
+		/// Same disposed checks, error mapping and handler exception rethrow as Start. The image
+		/// stays locked until UnlockNextImage.
+		/// </summary>
+		public Image LockNextImage()
+		{
+			if (m_disposed) throw new ObjectDisposedException(this.GetType().FullName);
+
+			DalnoVanUsbCamDeviceInternal* dev = m_device;
+			if (dev != null)
+			{
+				_DalnoVanImage* image;
+				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamLockNextImage(dev, &image))
+				{
+					throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
+				}
+				var locked = new Image(image, this);
+				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
+				if (exn != null)
+				{
+					System.Threading.Thread.SetData(mp_last_callback_exception, null);
+					locked.Dispose();
+					throw exn;
+				}
+				return locked;
+			}
+			else throw new ObjectDisposedException(this.GetType().FullName);
 		}
 
 		public void UnlockNextImage(Image image)
@@ -525,6 +572,28 @@ namespace FendaFen
 		private void DoDispose()
 		{
 			ReleaseDeviceObjects();
+		}
+
+		/// <summary>
+		/// Unregisters the callback, frees its handle and closes the native device, once.
+		/// </summary>
+		private void ReleaseDeviceObjects()
+		{
+			DalnoVanUsbCamDeviceInternal* dev = m_device;
+			if (dev != null)
+			{
+				if (m_callbacks_registered)
+				{
+					FendaFen.Module1.DalnoVanUsbCamUnregisterDeviceCallback(dev);
+					m_callbacks_registered = false;
+				}
+				GCHandle.FromIntPtr(mp_nogc_device_handle->m_handle).Free();
+				Marshal.FreeHGlobal((IntPtr)mp_nogc_device_handle);
+				mp_nogc_device_handle = null;
+				m_device = null;
+				FendaFen.Module1.DalnoVanUsbCamCloseDevice(dev);
+			}
+			m_disposed = true;
 		}
 
 		/// <summary>
