@@ -95,7 +95,7 @@ namespace FendaFen
 			mp_last_callback_exception = System.Threading.Thread.AllocateDataSlot();
 			mp_nogc_device_handle = (NoGcDeviceHandle*)Marshal.AllocHGlobal(sizeof(NoGcDeviceHandle));
 			mp_nogc_device_handle->m_handle = GCHandle.ToIntPtr(GCHandle.Alloc(this, GCHandleType.Weak));
-			m_callbacks_registered = _DalnoVanRetVal.True == FendaFen.Module1.DalnoVanUsbCamRegisterDeviceCallback(fcp_device, DalnoVanUsbCamDelegates.mp_device_callback, mp_nogc_device_handle);
+			m_callbacks_registered = _DalnoVanRetVal.True == NativeMethods.DalnoVanUsbCamRegisterDeviceCallback(fcp_device, DalnoVanUsbCamDelegates.mp_device_callback, mp_nogc_device_handle);
 		}
 
 		~Device()
@@ -113,20 +113,20 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamStart(dev))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamStart(dev))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
 					// The stall test runs after the timeout test, so when both report, the code
 					// passed on is HR_USB_E_STALL.
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				// Event handler exceptions thrown during the native call are stored by RaiseEvent
 				// in a per-thread slot and rethrown here. The check runs only after the native
@@ -154,18 +154,18 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamStop(dev))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamStop(dev))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
 				if (exn != null)
@@ -199,7 +199,7 @@ namespace FendaFen
 			if (dev != null)
 			{
 				_DalnoVanImage* image;
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamLockNextImage(dev, &image))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamLockNextImage(dev, &image))
 				{
 					throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
 				}
@@ -237,18 +237,18 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamSoftTrigger(dev))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSoftTrigger(dev))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
 				if (exn != null)
@@ -271,18 +271,18 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamLoadConfig(dev, (uint)id))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamLoadConfig(dev, (uint)id))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
 				if (exn != null)
@@ -305,18 +305,18 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamSaveConfig(dev, (uint)id))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSaveConfig(dev, (uint)id))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
 				if (exn != null)
@@ -338,18 +338,18 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamDeleteConfig(dev, (uint)id))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamDeleteConfig(dev, (uint)id))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
 				if (exn != null)
@@ -371,18 +371,18 @@ namespace FendaFen
 			DalnoVanUsbCamDeviceInternal* dev = m_device;
 			if (dev != null)
 			{
-				if (_DalnoVanRetVal.True != FendaFen.Module1.DalnoVanUsbCamResetFrameCounter(dev))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamResetFrameCounter(dev))
 				{
 					var hr = HR_E_FAIL;
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
 					{
 						hr = HR_USB_E_TIMEOUT;
 					}
-					if (0 != FendaFen.Module1.DalnoVanUsbCamLastErrorWasTriggerStall())
+					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall())
 					{
 						hr = HR_USB_E_STALL;
 					}
-					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)FendaFen.Module1.DalnoVanUsbCamGetLastError()), hr);
+					throw new Exception(Marshal.PtrToStringAnsi((IntPtr)NativeMethods.DalnoVanUsbCamGetLastError()), hr);
 				}
 				var exn = System.Threading.Thread.GetData(mp_last_callback_exception) as Exception;
 				if (exn != null)
@@ -584,14 +584,14 @@ namespace FendaFen
 			{
 				if (m_callbacks_registered)
 				{
-					FendaFen.Module1.DalnoVanUsbCamUnregisterDeviceCallback(dev);
+					NativeMethods.DalnoVanUsbCamUnregisterDeviceCallback(dev);
 					m_callbacks_registered = false;
 				}
 				GCHandle.FromIntPtr(mp_nogc_device_handle->m_handle).Free();
 				Marshal.FreeHGlobal((IntPtr)mp_nogc_device_handle);
 				mp_nogc_device_handle = null;
 				m_device = null;
-				FendaFen.Module1.DalnoVanUsbCamCloseDevice(dev);
+				NativeMethods.DalnoVanUsbCamCloseDevice(dev);
 			}
 			m_disposed = true;
 		}

@@ -34,23 +34,23 @@ namespace FendaFen
 			{
 				// Any result other than success is turned into an exception; the native side is
 				// asked afterwards why the call failed.
-				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != Module1.DalnoVanUsbCamSetBayerHQ(((UInt32)(value ? 1 : 0))))
+				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamSetBayerHQ(((UInt32)(value ? 1 : 0))))
 				{
 					// The HRESULT starts as a generic failure and is replaced by a
 					// trigger-specific code. Stall is checked after timeout, so if both flags
 					// report true the stall code wins.
 					int num = -2147467259;
-					if (Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
+					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 					{
 						num = -2147221503;
 					}
-					if (Module1.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
+					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 					{
 						num = -2147221502;
 					}
 					// The native error text is read as an ANSI string, so it has to be read before
 					// any further native call can replace it.
-					IntPtr ptr = new IntPtr((void*)Module1.DalnoVanUsbCamGetLastError());
+					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
 					throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
 				}
 			}
@@ -101,18 +101,18 @@ namespace FendaFen
 		[Browsable(false)]
 		public unsafe void UpdateSourceFormatList()
 		{
-			if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != Module1.DalnoVanUsbCamUpdateSourceFormatList(m_device))
+			if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamUpdateSourceFormatList(m_device))
 			{
 				int num = -2147467259;
-				if (Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
+				if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 				{
 					num = -2147221503;
 				}
-				if (Module1.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
+				if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 				{
 					num = -2147221502;
 				}
-				IntPtr ptr = new IntPtr((void*)Module1.DalnoVanUsbCamGetLastError());
+				IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
 				throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
 			}
 			// Exceptions thrown inside callbacks are parked in a thread-local slot instead of
@@ -143,18 +143,18 @@ namespace FendaFen
 				}
 				// The native call receives a copy of the 16-byte format block, not a pointer to
 				// it, so later changes to the ImageFormat do not reach the device.
-				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != Module1.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_vrmformat.op_Implicit()))
+				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_vrmformat.op_Implicit()))
 				{
 					int num = -2147467259;
-					if (Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
+					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 					{
 						num = -2147221503;
 					}
-					if (Module1.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
+					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 					{
 						num = -2147221502;
 					}
-					IntPtr ptr = new IntPtr((void*)Module1.DalnoVanUsbCamGetLastError());
+					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
 					throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
 				}
 				object data = Thread.GetData(mp_last_callback_exception);
@@ -175,18 +175,18 @@ namespace FendaFen
 		{
 			set
 			{
-				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != Module1.DalnoVanUsbCamSetSourceFormatIndex(m_device, (UInt32)value))
+				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamSetSourceFormatIndex(m_device, (UInt32)value))
 				{
 					int num = -2147467259;
-					if (Module1.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
+					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 					{
 						num = -2147221503;
 					}
-					if (Module1.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
+					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 					{
 						num = -2147221502;
 					}
-					IntPtr ptr = new IntPtr((void*)Module1.DalnoVanUsbCamGetLastError());
+					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
 					throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
 				}
 				object data = Thread.GetData(mp_last_callback_exception);

@@ -17,7 +17,7 @@ namespace FendaFen
 		internal Image(ImageFormat format)
 		{
 			_DalnoVanImage* image;
-			if (_DalnoVanRetVal.True != Module1.DalnoVanUsbCamNewImage(&image, *format.mp_vrmformat.op_Implicit()))
+			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamNewImage(&image, *format.mp_vrmformat.op_Implicit()))
 			{
 				throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
 			}
@@ -27,7 +27,7 @@ namespace FendaFen
 		internal Image(ImageFormat format, IntPtr buffer, int pitch)
 		{
 			_DalnoVanImage* image;
-			if (_DalnoVanRetVal.True != Module1.DalnoVanUsbCamSetImage(&image, *format.mp_vrmformat.op_Implicit(), buffer, pitch))
+			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetImage(&image, *format.mp_vrmformat.op_Implicit(), buffer, pitch))
 			{
 				throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
 			}
@@ -72,14 +72,14 @@ namespace FendaFen
 			}
 			if (mp_owner != null)
 			{
-				if (_DalnoVanRetVal.True != Module1.DalnoVanUsbCamUnlockNextImage(mp_owner.m_device, &image))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamUnlockNextImage(mp_owner.m_device, &image))
 				{
 					throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
 				}
 			}
 			else
 			{
-				Module1.DalnoVanUsbCamFreeImage(image);
+				NativeMethods.DalnoVanUsbCamFreeImage(image);
 			}
 			mp_image = null;
 		}

@@ -8,7 +8,7 @@ namespace FendaFen
 	/// _DalnoVanRetVal, 1 on success; the reason of a failure is read with
 	/// DalnoVanUsbCamGetLastError and the two DalnoVanUsbCamLastErrorWasTrigger* flags.
 	/// </summary>
-	internal unsafe class Module1
+	internal unsafe class NativeMethods
 	{
 		private const string DLL = "DalnoVanUsbCam";
 
@@ -82,13 +82,7 @@ namespace FendaFen
 		internal static extern _DalnoVanRetVal DalnoVanUsbCamSetSourceFormat(DalnoVanUsbCamDeviceInternal* fp_device, _DalnoVanImageFormat f_format);
 		[DllImport(DLL)]
 		internal static extern _DalnoVanRetVal DalnoVanUsbCamSetSourceFormatIndex(DalnoVanUsbCamDeviceInternal* fp_device, UInt32 f_index);
-	}//class Module1
 
-	/// <summary>
-	/// The native calls under the name DalnoVanUsbCam.cs uses, with the error helpers it calls.
-	/// </summary>
-	internal unsafe class NativeMethods : Module1
-	{
 		/// <summary>
 		/// The native last-error text.
 		/// </summary>
