@@ -4,16 +4,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-using _DalnoVanRetVal = System.Char;
-using _DalnoVanBoolean = System.Char;
-using _DalnoVanUint = System.UInt32;
-using _DalnoVanUint16 = System.UInt16;
-using _DalnoVanUint32 = System.UInt32;
-using _DalnoVanUint64 = System.UInt64;
-using _DalnoVanFloat = System.Double;
-using _DalnoVanFloatPtr = System.IntPtr;
-using _DalnoVanPtrdiff = System.Int32;
-using _DalnoVanPointer = System.IntPtr;
 using _DalnoVanStaticCallbackType = System.Int32;
 
 namespace FendaFen
@@ -146,7 +136,7 @@ namespace FendaFen
 					if (DalnoVanUsbCamDelegates.mp_static_callback == null)
 					{
 						DalnoVanUsbCamDelegates.StaticCallback callback = RaiseEvent;
-						if (1 != NativeMethods.DalnoVanUsbCamRegisterStaticCallback(callback))
+						if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamRegisterStaticCallback(callback))
 						{
 							throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
 						} /* endif */
@@ -177,7 +167,7 @@ namespace FendaFen
 			unsafe
 			{
 				// The driver returns 1 on success, and any other value counts as failure.
-				if (1 != NativeMethods.DalnoVanUsbCamEnableLogging())
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamEnableLogging())
 				{
 					int varErrNo = (int) ErrorNumber.E_GENERIC;
 					// The stall check runs after the timeout check, so if both flags are set,
@@ -209,7 +199,7 @@ namespace FendaFen
 				try
 				{
 					fcp_retval = NativeMethods.DalnoVanUsbCamEnableLoggingEx(fcp_logFileName);
-					if (1 != fcp_retval)
+					if (_DalnoVanRetVal.True != fcp_retval)
 					{
 						throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
 					} /* endif */
@@ -228,7 +218,7 @@ namespace FendaFen
 		{
 			unsafe
 			{
-				if (1 != NativeMethods.DalnoVanUsbCamUpdateDeviceKeyList())
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamUpdateDeviceKeyList())
 				{
 					int varErrNo = (int) ErrorNumber.E_GENERIC;
 					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
@@ -250,7 +240,7 @@ namespace FendaFen
 				unsafe
 				{
 					UInt32 size;
-					if (1 != NativeMethods.DalnoVanUsbCamGetDeviceKeyListSize(&size))
+					if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamGetDeviceKeyListSize(&size))
 					{
 						throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
 					} /* endif */
@@ -259,7 +249,7 @@ namespace FendaFen
 					{
 						UInt16 vendorId, productId;
 						UInt32 serial;
-						if (1 != NativeMethods.DalnoVanUsbCamGetDeviceKeyListEntry(i, &vendorId, &productId, &serial))
+						if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamGetDeviceKeyListEntry(i, &vendorId, &productId, &serial))
 						{
 							throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
 						} /* endif */
@@ -279,7 +269,7 @@ namespace FendaFen
 			unsafe
 			{
 				DalnoVanUsbCamDeviceInternal* fcp_device;
-				if (1 != NativeMethods.DalnoVanUsbCamOpenDevice((ushort)key.VendorId, (ushort)key.ProductId, unchecked((uint)key.Serial), &fcp_device))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamOpenDevice((ushort)key.VendorId, (ushort)key.ProductId, unchecked((uint)key.Serial), &fcp_device))
 				{
 					throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
 				} /* endif */
@@ -294,7 +284,7 @@ namespace FendaFen
 		{
 			unsafe
 			{
-				if (1 != NativeMethods.DalnoVanUsbCamRestartTimer())
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamRestartTimer())
 				{
 					int varErrNo = (int) ErrorNumber.E_GENERIC;
 					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
@@ -337,7 +327,7 @@ namespace FendaFen
 				// A serial above int.MaxValue arrives as a negative int, and unchecked restores
 				// its bits. For example, -1 becomes 4294967295. The vendor and product ids are
 				// narrowed to 16 bits.
-				if (1 != NativeMethods.DalnoVanUsbCamActivateDevice((ushort)vendorId, (ushort)productId, unchecked((uint)serial)))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamActivateDevice((ushort)vendorId, (ushort)productId, unchecked((uint)serial)))
 				{
 					int varErrNo = (int) ErrorNumber.E_GENERIC;
 					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
@@ -356,7 +346,7 @@ namespace FendaFen
 		{
 			unsafe
 			{
-				if (1 != NativeMethods.DalnoVanUsbCamActivateAllDevices())
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamActivateAllDevices())
 				{
 					int varErrNo = (int) ErrorNumber.E_GENERIC;
 					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())
@@ -378,7 +368,7 @@ namespace FendaFen
 		{
 			unsafe
 			{
-				if (1 != NativeMethods.DalnoVanUsbCamDeactivateDevice((ushort)vendorId, (ushort)productId, unchecked((uint)serial)))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamDeactivateDevice((ushort)vendorId, (ushort)productId, unchecked((uint)serial)))
 				{
 					int varErrNo = (int) ErrorNumber.E_GENERIC;
 					if (0 != NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout())

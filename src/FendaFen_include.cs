@@ -34,7 +34,7 @@ namespace FendaFen
 			{
 				// Any result other than success is turned into an exception; the native side is
 				// asked afterwards why the call failed.
-				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamSetBayerHQ(((UInt32)(value ? 1 : 0))))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetBayerHQ(((UInt32)(value ? 1 : 0))))
 				{
 					// The HRESULT starts as a generic failure and is replaced by a
 					// trigger-specific code. Stall is checked after timeout, so if both flags
@@ -101,7 +101,7 @@ namespace FendaFen
 		[Browsable(false)]
 		public unsafe void UpdateSourceFormatList()
 		{
-			if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamUpdateSourceFormatList(m_device))
+			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamUpdateSourceFormatList(m_device))
 			{
 				int num = -2147467259;
 				if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
@@ -143,7 +143,7 @@ namespace FendaFen
 				}
 				// The native call receives a copy of the 16-byte format block, not a pointer to
 				// it, so later changes to the ImageFormat do not reach the device.
-				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_vrmformat.op_Implicit()))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_vrmformat.op_Implicit()))
 				{
 					int num = -2147467259;
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
@@ -175,7 +175,7 @@ namespace FendaFen
 		{
 			set
 			{
-				if (_DalnoVanRetVal.VRMUSBCAM_SUCCESS != NativeMethods.DalnoVanUsbCamSetSourceFormatIndex(m_device, (UInt32)value))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetSourceFormatIndex(m_device, (UInt32)value))
 				{
 					int num = -2147467259;
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)

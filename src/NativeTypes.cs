@@ -4,15 +4,14 @@ using System.Runtime.InteropServices;
 namespace FendaFen
 {
 	/// <summary>
-	/// The one-byte return value of the native calls, 1 on success. It converts to int, so
-	/// both `1 != retval` and `_DalnoVanRetVal.True != retval` compare the byte.
+	/// The one-byte return value of the native calls, 1 (True) on success. It converts to int,
+	/// so `_DalnoVanRetVal.True != retval` compares the byte.
 	/// </summary>
 	internal struct _DalnoVanRetVal
 	{
 		private byte m_value;
 
 		internal static readonly _DalnoVanRetVal True = new _DalnoVanRetVal { m_value = 1 };
-		internal static readonly _DalnoVanRetVal VRMUSBCAM_SUCCESS = True;
 
 		public static implicit operator int(_DalnoVanRetVal f_retval)
 		{
