@@ -143,7 +143,7 @@ namespace FendaFen
 				}
 				// The native call receives a copy of the 16-byte format block, not a pointer to
 				// it, so later changes to the ImageFormat do not reach the device.
-				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_vrmformat.op_Implicit()))
+				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_format.Pointer()))
 				{
 					int num = -2147467259;
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
@@ -493,7 +493,7 @@ namespace FendaFen
 	/// </p>
 	public sealed partial class ImageFormat : ICloneable
 	{
-		internal DalnoVanImageFormatContainer mp_vrmformat;
+		internal DalnoVanImageFormatContainer mp_format;
 
 		private string mp_description;
 
@@ -503,8 +503,8 @@ namespace FendaFen
 		/// </summary>
 		internal unsafe ImageFormat(_DalnoVanImageFormat* fcp_format, string fp_description)
 		{
-			mp_vrmformat = new DalnoVanImageFormatContainer();
-			_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+			mp_format = new DalnoVanImageFormatContainer();
+			_DalnoVanImageFormat* format = mp_format.Pointer();
 			*(Int32*)format = *(Int32*)fcp_format;
 			*(Int32*)((IntPtr)format + 4) = *(Int32*)((IntPtr)fcp_format + 4);
 			*(Int32*)((IntPtr)format + 8) = *(Int32*)((IntPtr)fcp_format + 8);
@@ -530,12 +530,12 @@ namespace FendaFen
 		/// <returns></returns>
 		public unsafe ImageFormat(Size size, ColorFormat colorformat, ImageModifier imagemodifier)
 		{
-			mp_vrmformat = new DalnoVanImageFormatContainer();
+			mp_format = new DalnoVanImageFormatContainer();
 			// Zero is accepted as a size; only negative values are rejected, and nothing is
 			// written in that case.
 			if (size.Width >= 0 && size.Height >= 0)
 			{
-				_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+				_DalnoVanImageFormat* format = mp_format.Pointer();
 				*(Int32*)format = size.Width;
 				*(Int32*)((IntPtr)format + 4) = size.Height;
 				*(Int32*)((IntPtr)format + 8) = (Int32)colorformat;
@@ -554,8 +554,8 @@ namespace FendaFen
 		/// <returns></returns>
 		public unsafe ImageFormat()
 		{
-			mp_vrmformat = new DalnoVanImageFormatContainer();
-			_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+			mp_format = new DalnoVanImageFormatContainer();
+			_DalnoVanImageFormat* format = mp_format.Pointer();
 			*(Int32*)format = 0;
 			*(Int32*)((IntPtr)format + 4) = 0;
 			*(Int32*)((IntPtr)format + 8) = 0;
@@ -573,7 +573,7 @@ namespace FendaFen
 			{
 				if (value.Width >= 0 && value.Height >= 0)
 				{
-					_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+					_DalnoVanImageFormat* format = mp_format.Pointer();
 					*(Int32*)format = value.Width;
 					*(Int32*)((IntPtr)format + 4) = value.Height;
 					// Every setter and flip clears the description, because it would no longer
@@ -588,7 +588,7 @@ namespace FendaFen
 
 			get
 			{
-				_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+				_DalnoVanImageFormat* format = mp_format.Pointer();
 				Size result = new Size(
 					*(Int32*)format,
 					*(Int32*)((IntPtr)format + 4));
@@ -604,14 +604,14 @@ namespace FendaFen
 		{
 			set
 			{
-				*(Int32*)((IntPtr)mp_vrmformat.op_Implicit() + 8) = (Int32)value;
+				*(Int32*)((IntPtr)mp_format.Pointer() + 8) = (Int32)value;
 
 				mp_description = String.Empty;
 			}
 
 			get
 			{
-				return (ColorFormat)(*(Int32*)((IntPtr)mp_vrmformat.op_Implicit() + 8));
+				return (ColorFormat)(*(Int32*)((IntPtr)mp_format.Pointer() + 8));
 			}
 		}
 
@@ -623,14 +623,14 @@ namespace FendaFen
 		{
 			set
 			{
-				*(Int32*)((IntPtr)mp_vrmformat.op_Implicit() + 12) = (Int32)value;
+				*(Int32*)((IntPtr)mp_format.Pointer() + 12) = (Int32)value;
 
 				mp_description = String.Empty;
 			}
 
 			get
 			{
-				return (ImageModifier)(*(Int32*)((IntPtr)mp_vrmformat.op_Implicit() + 12));
+				return (ImageModifier)(*(Int32*)((IntPtr)mp_format.Pointer() + 12));
 			}
 		}
 
@@ -645,7 +645,7 @@ namespace FendaFen
 		/// <summary>Converts this ImageFormat to a human-readable string.</summary>
 		public sealed override unsafe string ToString()
 		{
-			_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+			_DalnoVanImageFormat* format = mp_format.Pointer();
 			// Width and height are printed as unsigned values. For example, 640x480 with colour
 			// format 1 prints "640x480 (" followed by the name of ColorFormat 1 and ")".
 			return string.Format("{0}x{1} ({2})", (UInt32)(*(Int32*)format), (UInt32)(*(Int32*)((IntPtr)format + 4)), (ColorFormat)(*(Int32*)((IntPtr)format + 8)));
@@ -660,7 +660,7 @@ namespace FendaFen
 			// Maps the raw colour-format code rather than the enum, so reordering the ColorFormat
 			// values would silently change this mapping. Codes 4..8 all map to 8-bit indexed and
 			// 9..14 and 16..19 to 16-bit grey; any code not listed gives Undefined.
-			switch (*(Int32*)((IntPtr)this.mp_vrmformat.op_Implicit() + 8))
+			switch (*(Int32*)((IntPtr)this.mp_format.Pointer() + 8))
 			{
 			case 0:
 				return System.Drawing.Imaging.PixelFormat.Format32bppArgb;
@@ -706,7 +706,7 @@ namespace FendaFen
 		/// </remarks>
 		public unsafe void FlipHorizontal()
 		{
-			*(Int32*)((IntPtr)mp_vrmformat.op_Implicit() + 12) ^= 2;
+			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= 2;
 			mp_description = String.Empty;
 		}
 
@@ -716,20 +716,20 @@ namespace FendaFen
 		/// </summary>
 		public unsafe void FlipVertical()
 		{
-			*(Int32*)((IntPtr)mp_vrmformat.op_Implicit() + 12) ^= 1;
+			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= 1;
 			mp_description = String.Empty;
 		}
 
 		/// <summary>Creates a copy of this ImageFormat.</summary>
 		public unsafe Object Clone()
 		{
-			return new ImageFormat(mp_vrmformat.op_Implicit(), mp_description);
+			return new ImageFormat(mp_format.Pointer(), mp_description);
 		}
 
 		/// <summary>Gets a hash code for this ImageFormat.</summary>
 		public sealed override unsafe int GetHashCode()
 		{
-			_DalnoVanImageFormat* format = mp_vrmformat.op_Implicit();
+			_DalnoVanImageFormat* format = mp_format.Pointer();
 			// The four fields are summed, so equal formats give equal hashes. Different formats
 			// can collide, for example 640x480 and 480x640 with the same other fields.
 			return *(Int32*)((IntPtr)format + 12) + *(Int32*)((IntPtr)format + 8) + *(Int32*)((IntPtr)format + 4) + *(Int32*)format;

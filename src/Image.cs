@@ -17,7 +17,7 @@ namespace FendaFen
 		internal Image(ImageFormat format)
 		{
 			_DalnoVanImage* image;
-			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamNewImage(&image, *format.mp_vrmformat.op_Implicit()))
+			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamNewImage(&image, *format.mp_format.Pointer()))
 			{
 				throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
 			}
@@ -27,7 +27,7 @@ namespace FendaFen
 		internal Image(ImageFormat format, IntPtr buffer, int pitch)
 		{
 			_DalnoVanImage* image;
-			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetImage(&image, *format.mp_vrmformat.op_Implicit(), buffer, pitch))
+			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetImage(&image, *format.mp_format.Pointer(), buffer, pitch))
 			{
 				throw new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber());
 			}

@@ -18,8 +18,8 @@ namespace FendaFen
 			{
 				return false;
 			}
-			Int32* left = (Int32*)f_left.mp_vrmformat.op_Implicit();
-			Int32* right = (Int32*)f_right.mp_vrmformat.op_Implicit();
+			Int32* left = (Int32*)f_left.mp_format.Pointer();
+			Int32* right = (Int32*)f_right.mp_format.Pointer();
 			return left[0] == right[0] && left[1] == right[1] && left[2] == right[2] && left[3] == right[3];
 		}
 

@@ -49,7 +49,7 @@ namespace FendaFen
 			Marshal.FreeHGlobal((IntPtr)mp_format);
 		}
 
-		public _DalnoVanImageFormat* op_Implicit()
+		public _DalnoVanImageFormat* Pointer()
 		{
 			return mp_format;
 		}
