@@ -39,19 +39,19 @@ namespace FendaFen
 					// The HRESULT starts as a generic failure and is replaced by a
 					// trigger-specific code. Stall is checked after timeout, so if both flags
 					// report true the stall code wins.
-					int num = -2147467259;
+					int hr = (int)ErrorNumber.E_GENERIC;
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 					{
-						num = -2147221503;
+						hr = (int)ErrorNumber.E_TRIGGER_TIMEOUT;
 					}
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 					{
-						num = -2147221502;
+						hr = (int)ErrorNumber.E_TRIGGER_STALL;
 					}
 					// The native error text is read as an ANSI string, so it has to be read before
 					// any further native call can replace it.
 					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-					throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
+					throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
 				}
 			}
 		}
@@ -103,17 +103,17 @@ namespace FendaFen
 		{
 			if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamUpdateSourceFormatList(m_device))
 			{
-				int num = -2147467259;
+				int hr = (int)ErrorNumber.E_GENERIC;
 				if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 				{
-					num = -2147221503;
+					hr = (int)ErrorNumber.E_TRIGGER_TIMEOUT;
 				}
 				if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 				{
-					num = -2147221502;
+					hr = (int)ErrorNumber.E_TRIGGER_STALL;
 				}
 				IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-				throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
+				throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
 			}
 			// Exceptions thrown inside callbacks are parked in a thread-local slot instead of
 			// crossing the native boundary. They are rethrown here, after a successful native
@@ -139,23 +139,23 @@ namespace FendaFen
 				// rather than a plain reference check.
 				if (!(value != null))
 				{
-					throw new Exception("condition \"format is_not nullptr\" is not met", -2147467259);
+					throw new Exception("condition \"format is_not nullptr\" is not met", (int)ErrorNumber.E_GENERIC);
 				}
 				// The native call receives a copy of the 16-byte format block, not a pointer to
 				// it, so later changes to the ImageFormat do not reach the device.
 				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetSourceFormat(m_device, *value.mp_format.Pointer()))
 				{
-					int num = -2147467259;
+					int hr = (int)ErrorNumber.E_GENERIC;
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 					{
-						num = -2147221503;
+						hr = (int)ErrorNumber.E_TRIGGER_TIMEOUT;
 					}
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 					{
-						num = -2147221502;
+						hr = (int)ErrorNumber.E_TRIGGER_STALL;
 					}
 					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-					throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
+					throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
 				}
 				object data = Thread.GetData(mp_last_callback_exception);
 				if (data != null)
@@ -177,17 +177,17 @@ namespace FendaFen
 			{
 				if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamSetSourceFormatIndex(m_device, (UInt32)value))
 				{
-					int num = -2147467259;
+					int hr = (int)ErrorNumber.E_GENERIC;
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerTimeout() != 0u)
 					{
-						num = -2147221503;
+						hr = (int)ErrorNumber.E_TRIGGER_TIMEOUT;
 					}
 					if (NativeMethods.DalnoVanUsbCamLastErrorWasTriggerStall() != 0u)
 					{
-						num = -2147221502;
+						hr = (int)ErrorNumber.E_TRIGGER_STALL;
 					}
 					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-					throw new Exception(Marshal.PtrToStringAnsi(ptr), num);
+					throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
 				}
 				object data = Thread.GetData(mp_last_callback_exception);
 				if (data != null)
@@ -481,7 +481,7 @@ namespace FendaFen
 		internal Exception(string message, System.Exception inner) :
 			base(message + ": " + inner.Message, inner)
 		{
-			this.HResult = -2147467259;
+			this.HResult = (int)ErrorNumber.E_GENERIC;
 		}
 	}
 
@@ -544,7 +544,7 @@ namespace FendaFen
 			}
 			else
 			{
-				throw new Exception("Size must be non-negative", -2147467259);
+				throw new Exception("Size must be non-negative", (int)ErrorNumber.E_GENERIC);
 			}
 		}
 
@@ -582,7 +582,7 @@ namespace FendaFen
 				}
 				else
 				{
-					throw new Exception("Size must be non-negative", -2147467259);
+					throw new Exception("Size must be non-negative", (int)ErrorNumber.E_GENERIC);
 				}
 			}
 
@@ -657,37 +657,36 @@ namespace FendaFen
 		/// <value></value>
 		public unsafe System.Drawing.Imaging.PixelFormat ToPixelFormat()
 		{
-			// Maps the raw colour-format code rather than the enum, so reordering the ColorFormat
-			// values would silently change this mapping. Codes 4..8 all map to 8-bit indexed and
-			// 9..14 and 16..19 to 16-bit grey; any code not listed gives Undefined.
-			switch (*(Int32*)((IntPtr)this.mp_format.Pointer() + 8))
+			// The 8-bit gray and Bayer formats all map to 8-bit indexed, and the 10-bit and 16-bit
+			// gray and Bayer formats to 16-bit grey; any code not listed gives Undefined.
+			switch (ColorFormat)
 			{
-			case 0:
+			case ColorFormat.ARGB_4X8:
 				return System.Drawing.Imaging.PixelFormat.Format32bppArgb;
-			case 1:
+			case ColorFormat.BGR_3X8:
 				return System.Drawing.Imaging.PixelFormat.Format24bppRgb;
-			case 2:
+			case ColorFormat.RGB_565:
 				return System.Drawing.Imaging.PixelFormat.Format16bppRgb565;
-			case 3:
+			case ColorFormat.YUYV_4X8:
 				return System.Drawing.Imaging.PixelFormat.Format16bppGrayScale;
-			case 4:
-			case 5:
-			case 6:
-			case 7:
-			case 8:
+			case ColorFormat.GRAY_8:
+			case ColorFormat.BAYER_GBRG_8:
+			case ColorFormat.BAYER_BGGR_8:
+			case ColorFormat.BAYER_RGGB_8:
+			case ColorFormat.BAYER_GRBG_8:
 				return System.Drawing.Imaging.PixelFormat.Format8bppIndexed;
-			case 9:
-			case 10:
-			case 11:
-			case 12:
-			case 13:
-			case 14:
-			case 16:
-			case 17:
-			case 18:
-			case 19:
+			case ColorFormat.GRAY_10:
+			case ColorFormat.BAYER_GBRG_10:
+			case ColorFormat.BAYER_BGGR_10:
+			case ColorFormat.BAYER_RGGB_10:
+			case ColorFormat.BAYER_GRBG_10:
+			case ColorFormat.GRAY_16:
+			case ColorFormat.BAYER_GBRG_16:
+			case ColorFormat.BAYER_BGGR_16:
+			case ColorFormat.BAYER_RGGB_16:
+			case ColorFormat.BAYER_GRBG_16:
 				return System.Drawing.Imaging.PixelFormat.Format16bppGrayScale;
-			case 15:
+			case ColorFormat.BGR_3X16:
 				return System.Drawing.Imaging.PixelFormat.Format48bppRgb;
 			}
 			return System.Drawing.Imaging.PixelFormat.Undefined;
@@ -706,7 +705,7 @@ namespace FendaFen
 		/// </remarks>
 		public unsafe void FlipHorizontal()
 		{
-			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= 2;
+			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= (Int32)ImageModifier.HORIZONTAL_MIRRORED;
 			mp_description = String.Empty;
 		}
 
@@ -716,7 +715,7 @@ namespace FendaFen
 		/// </summary>
 		public unsafe void FlipVertical()
 		{
-			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= 1;
+			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= (Int32)ImageModifier.VERTICAL_MIRRORED;
 			mp_description = String.Empty;
 		}
 
