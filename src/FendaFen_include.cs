@@ -505,10 +505,10 @@ namespace FendaFen
 		{
 			mp_format = new DalnoVanImageFormatContainer();
 			_DalnoVanImageFormat* format = mp_format.Pointer();
-			*(Int32*)format = *(Int32*)fcp_format;
-			*(Int32*)((IntPtr)format + 4) = *(Int32*)((IntPtr)fcp_format + 4);
-			*(Int32*)((IntPtr)format + 8) = *(Int32*)((IntPtr)fcp_format + 8);
-			*(Int32*)((IntPtr)format + 12) = *(Int32*)((IntPtr)fcp_format + 12);
+			format->m_width = fcp_format->m_width;
+			format->m_height = fcp_format->m_height;
+			format->m_color_format = fcp_format->m_color_format;
+			format->m_image_modifier = fcp_format->m_image_modifier;
 			// Calls Equals on fp_description, so a null description throws instead of being
 			// stored.
 			if (fp_description.Equals(String.Empty))
@@ -536,10 +536,10 @@ namespace FendaFen
 			if (size.Width >= 0 && size.Height >= 0)
 			{
 				_DalnoVanImageFormat* format = mp_format.Pointer();
-				*(Int32*)format = size.Width;
-				*(Int32*)((IntPtr)format + 4) = size.Height;
-				*(Int32*)((IntPtr)format + 8) = (Int32)colorformat;
-				*(Int32*)((IntPtr)format + 12) = (Int32)imagemodifier;
+				format->m_width = size.Width;
+				format->m_height = size.Height;
+				format->m_color_format = (Int32)colorformat;
+				format->m_image_modifier = (Int32)imagemodifier;
 				mp_description = String.Empty;
 			}
 			else
@@ -556,10 +556,10 @@ namespace FendaFen
 		{
 			mp_format = new DalnoVanImageFormatContainer();
 			_DalnoVanImageFormat* format = mp_format.Pointer();
-			*(Int32*)format = 0;
-			*(Int32*)((IntPtr)format + 4) = 0;
-			*(Int32*)((IntPtr)format + 8) = 0;
-			*(Int32*)((IntPtr)format + 12) = 0;
+			format->m_width = 0;
+			format->m_height = 0;
+			format->m_color_format = 0;
+			format->m_image_modifier = 0;
 			mp_description = String.Empty;
 		}
 
@@ -574,8 +574,8 @@ namespace FendaFen
 				if (value.Width >= 0 && value.Height >= 0)
 				{
 					_DalnoVanImageFormat* format = mp_format.Pointer();
-					*(Int32*)format = value.Width;
-					*(Int32*)((IntPtr)format + 4) = value.Height;
+					format->m_width = value.Width;
+					format->m_height = value.Height;
 					// Every setter and flip clears the description, because it would no longer
 					// match the changed format.
 					mp_description = String.Empty;
@@ -589,10 +589,7 @@ namespace FendaFen
 			get
 			{
 				_DalnoVanImageFormat* format = mp_format.Pointer();
-				Size result = new Size(
-					*(Int32*)format,
-					*(Int32*)((IntPtr)format + 4));
-				return result;
+				return new Size(format->m_width, format->m_height);
 			}
 		}
 
@@ -604,14 +601,14 @@ namespace FendaFen
 		{
 			set
 			{
-				*(Int32*)((IntPtr)mp_format.Pointer() + 8) = (Int32)value;
+				mp_format.Pointer()->m_color_format = (Int32)value;
 
 				mp_description = String.Empty;
 			}
 
 			get
 			{
-				return (ColorFormat)(*(Int32*)((IntPtr)mp_format.Pointer() + 8));
+				return (ColorFormat)mp_format.Pointer()->m_color_format;
 			}
 		}
 
@@ -623,14 +620,14 @@ namespace FendaFen
 		{
 			set
 			{
-				*(Int32*)((IntPtr)mp_format.Pointer() + 12) = (Int32)value;
+				mp_format.Pointer()->m_image_modifier = (Int32)value;
 
 				mp_description = String.Empty;
 			}
 
 			get
 			{
-				return (ImageModifier)(*(Int32*)((IntPtr)mp_format.Pointer() + 12));
+				return (ImageModifier)mp_format.Pointer()->m_image_modifier;
 			}
 		}
 
@@ -648,7 +645,7 @@ namespace FendaFen
 			_DalnoVanImageFormat* format = mp_format.Pointer();
 			// Width and height are printed as unsigned values. For example, 640x480 with colour
 			// format 1 prints "640x480 (" followed by the name of ColorFormat 1 and ")".
-			return string.Format("{0}x{1} ({2})", (UInt32)(*(Int32*)format), (UInt32)(*(Int32*)((IntPtr)format + 4)), (ColorFormat)(*(Int32*)((IntPtr)format + 8)));
+			return string.Format("{0}x{1} ({2})", (UInt32)format->m_width, (UInt32)format->m_height, (ColorFormat)format->m_color_format);
 		}
 
 		/// <summary>
@@ -705,7 +702,7 @@ namespace FendaFen
 		/// </remarks>
 		public unsafe void FlipHorizontal()
 		{
-			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= (Int32)ImageModifier.HORIZONTAL_MIRRORED;
+			mp_format.Pointer()->m_image_modifier ^= (Int32)ImageModifier.HORIZONTAL_MIRRORED;
 			mp_description = String.Empty;
 		}
 
@@ -715,7 +712,7 @@ namespace FendaFen
 		/// </summary>
 		public unsafe void FlipVertical()
 		{
-			*(Int32*)((IntPtr)mp_format.Pointer() + 12) ^= (Int32)ImageModifier.VERTICAL_MIRRORED;
+			mp_format.Pointer()->m_image_modifier ^= (Int32)ImageModifier.VERTICAL_MIRRORED;
 			mp_description = String.Empty;
 		}
 
@@ -731,7 +728,7 @@ namespace FendaFen
 			_DalnoVanImageFormat* format = mp_format.Pointer();
 			// The four fields are summed, so equal formats give equal hashes. Different formats
 			// can collide, for example 640x480 and 480x640 with the same other fields.
-			return *(Int32*)((IntPtr)format + 12) + *(Int32*)((IntPtr)format + 8) + *(Int32*)((IntPtr)format + 4) + *(Int32*)format;
+			return format->m_image_modifier + format->m_color_format + format->m_height + format->m_width;
 		}
 
 		/// <summary>

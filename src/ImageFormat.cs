@@ -18,9 +18,10 @@ namespace FendaFen
 			{
 				return false;
 			}
-			Int32* left = (Int32*)f_left.mp_format.Pointer();
-			Int32* right = (Int32*)f_right.mp_format.Pointer();
-			return left[0] == right[0] && left[1] == right[1] && left[2] == right[2] && left[3] == right[3];
+			_DalnoVanImageFormat* left = f_left.mp_format.Pointer();
+			_DalnoVanImageFormat* right = f_right.mp_format.Pointer();
+			return left->m_width == right->m_width && left->m_height == right->m_height
+				&& left->m_color_format == right->m_color_format && left->m_image_modifier == right->m_image_modifier;
 		}
 
 		public static bool operator !=(ImageFormat f_left, ImageFormat f_right)
