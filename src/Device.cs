@@ -224,7 +224,7 @@ namespace FendaFen
 			// is disposed.
 			if (image == null) throw new Exception("condition \"image is_not nullptr\" is not met", HR_E_FAIL);
 			if (image.mp_owner != this) throw new Exception("Image is not locked by this device", HR_E_FAIL);
-			((IDisposable)image).Dispose();
+			image.Dispose();
 		}
 
 		/// <summary>

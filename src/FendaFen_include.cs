@@ -50,8 +50,7 @@ namespace FendaFen
 					}
 					// The native error text is read as an ANSI string, so it has to be read before
 					// any further native call can replace it.
-					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-					throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
+					throw new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), hr);
 				}
 			}
 		}
@@ -112,8 +111,7 @@ namespace FendaFen
 				{
 					hr = (int)ErrorNumber.E_TRIGGER_STALL;
 				}
-				IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-				throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
+				throw new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), hr);
 			}
 			// Exceptions thrown inside callbacks are parked in a thread-local slot instead of
 			// crossing the native boundary. They are rethrown here, after a successful native
@@ -135,9 +133,7 @@ namespace FendaFen
 		{
 			set
 			{
-				// The inverted test goes through the equality operator defined for ImageFormat
-				// rather than a plain reference check.
-				if (!(value != null))
+				if (value == null)
 				{
 					throw new Exception("condition \"format is_not nullptr\" is not met", (int)ErrorNumber.E_GENERIC);
 				}
@@ -154,8 +150,7 @@ namespace FendaFen
 					{
 						hr = (int)ErrorNumber.E_TRIGGER_STALL;
 					}
-					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-					throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
+					throw new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), hr);
 				}
 				object data = Thread.GetData(mp_last_callback_exception);
 				if (data != null)
@@ -186,8 +181,7 @@ namespace FendaFen
 					{
 						hr = (int)ErrorNumber.E_TRIGGER_STALL;
 					}
-					IntPtr ptr = new IntPtr((void*)NativeMethods.DalnoVanUsbCamGetLastError());
-					throw new Exception(Marshal.PtrToStringAnsi(ptr), hr);
+					throw new Exception(Marshal.PtrToStringAnsi(new IntPtr(NativeMethods.DalnoVanUsbCamGetLastError())), hr);
 				}
 				object data = Thread.GetData(mp_last_callback_exception);
 				if (data != null)
@@ -267,10 +261,8 @@ namespace FendaFen
 			// 0..6, two UInt16 sensor dimensions at 8 and 10, doubles at 16 and 24, then five
 			// single bytes at 32..36. Offsets 12..15 are skipped, so the doubles start on an
 			// 8-byte boundary.
-			Rectangle rectangle = new Rectangle((int)(*(UInt16*)fr_from), (int)(*(UInt16*)((IntPtr)fr_from + 2)), (int)(*(UInt16*)((IntPtr)fr_from + 4)), (int)(*(UInt16*)((IntPtr)fr_from + 6)));
-			Roi = rectangle;
-			Size size = new Size((int)(*(UInt16*)((IntPtr)fr_from + 8)), (int)(*(UInt16*)((IntPtr)fr_from + 10)));
-			SensorSize = size;
+			Roi = new Rectangle(*(UInt16*)fr_from, *(UInt16*)((IntPtr)fr_from + 2), *(UInt16*)((IntPtr)fr_from + 4), *(UInt16*)((IntPtr)fr_from + 6));
+			SensorSize = new Size(*(UInt16*)((IntPtr)fr_from + 8), *(UInt16*)((IntPtr)fr_from + 10));
 			ExposureTimeMs = *(Double*)((IntPtr)fr_from + 16);
 			PixelClockMHz = *(Double*)((IntPtr)fr_from + 24);
 			RedGain = *(Byte*)((IntPtr)fr_from + 32);
