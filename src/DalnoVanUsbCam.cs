@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-using _DalnoVanStaticCallbackType = System.Int32;
-
 namespace FendaFen
 {
 	/// <summary>
@@ -396,7 +394,7 @@ namespace FendaFen
 		/// caught and dropped here so none propagates back into that native call. Only callback
 		/// type 1 with a non-null parameter block is handled, and any other type is ignored.
 		/// </summary>
-		internal static unsafe void RaiseEvent(_DalnoVanStaticCallbackType f_type, void* fcp_callback_params)
+		internal static unsafe void RaiseEvent(int f_type, void* fcp_callback_params)
 		{
 			try
 			{

@@ -492,8 +492,8 @@ namespace FendaFen
 							// null block the event is skipped rather than raised with a default.
 							if (null != fcp_callback_params)
 							{
-								var lparams = *(int*)fcp_callback_params;
-								raise_LutChanged(this, new LutChangedEventArgs(lparams));
+								var sensorPort = *(int*)fcp_callback_params;
+								raise_LutChanged(this, new LutChangedEventArgs(sensorPort));
 							}
 							break;
 						}

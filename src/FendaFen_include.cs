@@ -213,14 +213,14 @@ namespace FendaFen
 		}
 
 		[SpecialName]
-		protected void raise_SourceFormatListChanged(Object value0, EventArgs value1)
+		protected void raise_SourceFormatListChanged(object sender, EventArgs e)
 		{
 			// The delegate is copied to a local first, so a handler removed on another thread
 			// between the null check and the call cannot cause a null dereference.
 			EventHandler eventHandler = mp_source_format_list_changed;
 			if (eventHandler != null)
 			{
-				eventHandler.Invoke(value0, value1);
+				eventHandler.Invoke(sender, e);
 			}
 		}
 
