@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace FendaFen
 {
 	/// <summary>
-	/// Represents a representation of _vrmdevicecallbacktype.
+	/// The types of the native device callback.
 	/// </summary>
 	/// <param name="CALLBACK_LUT_CHANGED">Signals any change in the LUT. SDK function: DalnoVanDWLutUseCase("description").</param>
 	/// <param name="CALLBACK_SOURCE_FORMAT_CHANGED">Signals any change of physical sensor, for example when using connectable sensor modules. SDK function: DalnoVanDmGetSourceFormat("description").</param>
