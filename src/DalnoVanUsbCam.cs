@@ -189,15 +189,13 @@ namespace FendaFen
 		{
 			unsafe
 			{
-				_DalnoVanRetVal fcp_retval;
 				sbyte* fcp_logFileName;
 				// This copies the name into unmanaged ANSI memory. The finally block frees it on
 				// both the success path and the throw path.
 				fcp_logFileName = (sbyte*) Marshal.StringToHGlobalAnsi(logFileName).ToPointer();
 				try
 				{
-					fcp_retval = NativeMethods.DalnoVanUsbCamEnableLoggingEx(fcp_logFileName);
-					if (_DalnoVanRetVal.True != fcp_retval)
+					if (_DalnoVanRetVal.True != NativeMethods.DalnoVanUsbCamEnableLoggingEx(fcp_logFileName))
 					{
 						throw (new Exception(NativeMethods.LastErrorMessage(), NativeMethods.LastErrorNumber()));
 					} /* endif */

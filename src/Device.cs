@@ -481,7 +481,6 @@ namespace FendaFen
 		/// </summary>
 		internal void RaiseEvent(_DalnoVanDeviceCallbackType f_type, void* fcp_callback_params)
 		{
-			System.Exception exn = null;
 			try
 			{
 				switch (f_type)
@@ -555,13 +554,12 @@ namespace FendaFen
 			}
 			catch (System.Exception ex)
 			{
-				exn = ex;
 				// Only the first handler exception on a thread is kept until a call consumes it,
 				// and later ones are dropped. The original exception becomes the inner exception
 				// of the wrapper.
 				if (System.Threading.Thread.GetData(mp_last_callback_exception) == null)
 				{
-					System.Threading.Thread.SetData(mp_last_callback_exception, new Exception("An event handler raised an exception", exn));
+					System.Threading.Thread.SetData(mp_last_callback_exception, new Exception("An event handler raised an exception", ex));
 				}
 			}
 		}
