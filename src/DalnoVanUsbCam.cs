@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 namespace FendaFen
 {
 	/// <summary>
-	/// Error codes thrown as FendaFen.Exception::ErrorCode. Can be thrown by any method call.
+	/// Error codes thrown as FendaFen.Exception.Number. Can be thrown by any method call.
 	/// </summary>
 	public enum ErrorNumber
 	{
@@ -25,7 +25,7 @@ namespace FendaFen
 		E_GENERIC = unchecked((int)0x80004005)
 	}
 
-	#region attribute helpers
+	#region callback delegates
 	/// <summary>
 	/// private class for callback delegate definitions and implementations
 	/// </summary>
@@ -64,7 +64,7 @@ namespace FendaFen
 			} /* endif */
 		}
 	}
-	#endregion attribute helpers
+	#endregion callback delegates
 
 	/// <summary>
 	/// Defines the kind of device change.
